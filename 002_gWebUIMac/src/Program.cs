@@ -4,6 +4,7 @@ using Eto.Forms;
 using MonoMac.AppKit;
 using MonoMac.Foundation;
 using MonoMac.WebKit;
+using WebView = MonoMac.WebKit.WebView;
 
 namespace gWebUI.Mac
 {
