@@ -155,18 +155,19 @@ namespace Eto.GtkSharp
             string _Line;
             while (!_quit && (_Line = Console.ReadLine()) != null)
             {
+                string _Command = _Line.Trim();
                 Form _Form = _Application.MainForm;
-                MenuItem _Item = MenuItems(_Form).FirstOrDefault(_I => _I.Text == _Line.Trim());
+                MenuItem _Item = MenuItems(_Form).FirstOrDefault(_I => _I.Text == _Command);
                 Uri _Url;
                 if (_Item != null)
                 {
                     _Item.PerformClick();
                 }
-                else if (_Line.Trim() == "close")
+                else if (_Command == "close")
                 {
                     _Form.Close();
                 }
-                else if (Uri.TryCreate(_Line.Trim(), UriKind.Absolute, out _Url))
+                else if (Uri.TryCreate(_Command, UriKind.Absolute, out _Url))
                 {
                     _Form.Children.OfType<WebView>().First().Url = _Url;
                 }
