@@ -152,11 +152,11 @@ namespace Eto.GtkSharp
             }
             Application _Application = (Application)Widget;
             ((Application.ICallback)Callback).OnInitialized(_Application, EventArgs.Empty);
+            Form _Form = _Application.MainForm;
             string _Line;
             while (!_quit && (_Line = Console.ReadLine()) != null)
             {
                 string _Command = _Line.Trim();
-                Form _Form = _Application.MainForm;
                 MenuItem _Item = MenuItems(_Form).FirstOrDefault(_I => _I.Text == _Command);
                 Uri _Url;
                 if (_Item != null)
@@ -174,7 +174,7 @@ namespace Eto.GtkSharp
             }
             if (!_quit)
             {
-                _Application.MainForm.Close();
+                _Form.Close();
             }
         }
 
