@@ -1,5 +1,5 @@
 // Headless stand-in for the MonoMac frameworks, which need macOS: only the members that
-// 002_gWebUIMac/src/Program.cs calls, with folders typed on standard input.
+// gWebUI.Mac/Program.cs calls, with folders typed on standard input.
 using System;
 using System.IO;
 
