@@ -93,11 +93,6 @@ namespace gWebUI
         {
             get
             {
-                // Splitting at spaces would cut a path that contains them; neither this value nor
-                // _CurrentPath affects the result.
-                var _PathAndFile = Process.GetCurrentProcess().MainModule.FileName.Split(" ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)[0]; 
-                var _CurrentPath = Path.GetDirectoryName(_PathAndFile);
-
                 // The result is the folder holding this assembly, which is where WebUI is looked
                 // up.
                 return Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);

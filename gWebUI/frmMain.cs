@@ -51,14 +51,12 @@ namespace gWebUI
                 // thrown.
                 _currentParameters = new Parameters(args);
 
-                int _ReturnCd = 0;
                 bool _CreatedNew;
 
                 // A machine-wide name: a second copy gets _CreatedNew false and quits before any
                 // window content or server is built.
                 frmMain._SingleInstanceMutex = new Mutex(true, @"IFCBacquireCoreGWebUISingleInstance", out _CreatedNew);
-                // _ReturnCd is always 0 here, so only _CreatedNew decides.
-                if ((_ReturnCd == 0) && (!_CreatedNew))
+                if (!_CreatedNew)
                 {
                     Eto.Forms.MessageBox.Show("There is already one instance of IFCBacquire running.", "IFCBacquire", Eto.Forms.MessageBoxButtons.OK, Eto.Forms.MessageBoxType.Information, Eto.Forms.MessageBoxDefaultButton.Default);
                     Eto.Forms.Application.Instance.Quit();
@@ -157,7 +155,7 @@ namespace gWebUI
                     "\r\n\r\n"
                     
                 }
-            ); ;
+            );
 
             this.dlgAbout.Logo = _magnifyingGlass;
 
