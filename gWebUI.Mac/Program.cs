@@ -53,18 +53,18 @@ namespace gWebUI.Mac
 					// The dialog returns 1 only when the user confirmed a folder.
 					if(result == 1)
 					{
-						string args = "IFCBacquireDownloadFileName";
-						string b64args = Convert.ToBase64String(Encoding.ASCII.GetBytes(args));
+						string marker = "IFCBacquireDownloadFileName";
+						string b64marker = Convert.ToBase64String(Encoding.ASCII.GetBytes(marker));
 						// The marker is 27 bytes, so its Base64 is 36 characters with no padding.
 						// Dropping 3 characters leaves a prefix that also starts the Base64 of the
 						// marker followed by any file name.
-						b64args = b64args.Substring(0, b64args.Length - 3);
+						b64marker = b64marker.Substring(0, b64marker.Length - 3);
 						// Everything from the marker onward is decoded as one Base64 block holding
 						// the marker and then the file name.
-						string file_data = _url.Substring(_url.IndexOf(b64args));
-						string fileName = Encoding.ASCII.GetString(Convert.FromBase64String(file_data));
-						fileName = fileName.Substring(args.Length);
-						string data = _url.Substring(0, _url.IndexOf(b64args));
+						string b64fileName = _url.Substring(_url.IndexOf(b64marker));
+						string fileName = Encoding.ASCII.GetString(Convert.FromBase64String(b64fileName));
+						fileName = fileName.Substring(marker.Length);
+						string data = _url.Substring(0, _url.IndexOf(b64marker));
 						data = data.Substring(data.IndexOf(',') + 1);
 						string folder = System.IO.Path.GetFullPath(openPanel.DirectoryUrl.Path);
 						string target = System.IO.Path.GetFullPath(folder + "/" + fileName);
