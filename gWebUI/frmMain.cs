@@ -99,8 +99,10 @@ namespace gWebUI
                 //Exit constructor for this object
                 return;
             }
-            catch
+            catch (Exception _Ex)
             {
+                Eto.Forms.MessageBox.Show(_Ex.Message, "IFCBacquire", Eto.Forms.MessageBoxButtons.OK, Eto.Forms.MessageBoxType.Error, Eto.Forms.MessageBoxDefaultButton.Default);
+                Eto.Forms.Application.Instance.Quit();
             }
         }
 
