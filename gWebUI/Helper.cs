@@ -42,9 +42,8 @@ namespace gWebUI
         {
             get
             {
-                // On Unix the architecture is read from "uname -m" through bash. Only x86_64 and
-                // aarch64 are recognised; any other output leaves the cache empty, and the Value
-                // read below then throws InvalidOperationException.
+                // On Unix the architecture is read from "uname -m" through bash: aarch64 or any
+                // arm machine is LinuxArm, and any other output is Linux.
                 if (!_CurrentPlatform.HasValue)
                 {
                     if (Environment.OSVersion.Platform == PlatformID.Unix)
@@ -67,8 +66,10 @@ namespace gWebUI
                         // before the result is checked.
                         _ProcTest.BeginOutputReadLine();
                         _ProcTest.WaitForExit();
+                        _ProcTest.Dispose();
                         if (_sbCheckArchitecture.ToString().Contains("x86_64")) { _CurrentPlatform = Platforms.Linux; }
-                        else if (_sbCheckArchitecture.ToString().Contains("aarch64")) { _CurrentPlatform = Platforms.LinuxArm; }
+                        else if (_sbCheckArchitecture.ToString().Contains("aarch64") || _sbCheckArchitecture.ToString().Contains("arm")) { _CurrentPlatform = Platforms.LinuxArm; }
+                        else { _CurrentPlatform = Platforms.Linux; }
                     }
                     else
                     {

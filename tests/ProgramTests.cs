@@ -103,8 +103,22 @@ namespace gWebUI.Tests
         public void MacStartSendsItsUserAgent_AndSavesADownloadInTheChosenFolder()
         {
             string _Folder = Directory.CreateTempSubdirectory().FullName;
+            // A Mac on Apple silicon: its uname -m prints arm64.
+            string _Machine = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(_Machine, "uname"), "#!/bin/sh\necho arm64\n");
+            File.SetUnixFileMode(Path.Combine(_Machine, "uname"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+            string _Path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", _Machine + ":" + _Path);
 
-            string _Output = Run("gWebUI.Mac.dll", "-s 127.0.0.1 -i 3", DataUrl("hello", "a.txt"), _Folder, "Quit");
+            string _Output;
+            try
+            {
+                _Output = Run("gWebUI.Mac.dll", "-s 127.0.0.1 -i 3", DataUrl("hello", "a.txt"), _Folder, "Quit");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", _Path);
+            }
 
             Assert.Matches(@"User agent: .+ IFCBacquire/MAC", _Output);
             Assert.Contains("Status: 200 text/html", _Output);
